@@ -1,5 +1,6 @@
 // Stand-in for the game's own assembly: the local player, its skills and the game's plain rules
-// for gaining experience (level cap at 100 while m_useSkillCap is set, factor clamped to 0..1).
+// for gaining experience: no level past 100, no gain at all at 100 while m_useSkillCap is set,
+// and the skill factor clamped to 0..1.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -38,7 +39,7 @@ public class Skills
         {
             m_accumulator += m_info.m_increseStep * factor * Game.m_skillGainRate;
             if (m_accumulator < MathF.Pow(MathF.Floor(m_level + 1f), 1.5f) * 0.5f + 0.5f) return false;
-            m_level += 1f;
+            m_level = MathF.Min(m_level + 1f, 100f);
             m_accumulator = 0f;
             return true;
         }
