@@ -66,9 +66,10 @@ namespace BepInEx.Configuration
         // there with its description and default value.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
-            if (entradas.TryGetValue(section + "\n" + key, out object velha)) return (ConfigEntry<T>)velha;
+            string id = section + "\n" + key;
+            if (entradas.TryGetValue(id, out object velha)) return (ConfigEntry<T>)velha;
             ConfigEntry<T> entrada = new ConfigEntry<T> { Value = defaultValue };
-            entradas[section + "\n" + key] = entrada;
+            entradas[id] = entrada;
 
             List<string> linhas = File.Exists(caminho) ? new List<string>(File.ReadAllLines(caminho)) : new List<string>();
             string secao = null;
