@@ -131,7 +131,7 @@ namespace SoloLeveling
                         Skills.SkillType t = (Skills.SkillType)tipos.GetValue(i);
                         if (t == skillType) continue;       // essa já subiu
                         if (t == Skills.SkillType.None) continue;
-                        if ((int)t == 999) continue;        // All
+                        if (t == Skills.SkillType.All) continue;
 
                         Skills.Skill s = Pegar(__instance, t);
                         if (s == null || s.m_info == null) continue;
